@@ -1,0 +1,14 @@
+using System.Text.Json.Serialization;
+
+namespace RadioDataServer.DataModel
+{
+    /// <summary>
+    /// Written by name in JSON. Idle is both the default value and every radio's starting mode.
+    /// </summary>
+    public enum RadioWorkingMode 
+    {
+        Idle,
+        Data,
+        Voice 
+    }
+}
