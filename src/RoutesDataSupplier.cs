@@ -25,7 +25,7 @@ namespace RadioDataServer
         /// <summary>
         /// Resolved next to the assembly, not the working directory.
         /// </summary>
-        public string RouteFilesDirectory { get; set; } = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"Resources\route");
+        public string RouteFilesDirectory { get; set; } = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "route");
 
         private List<IPositionSupplier> GetRoutes(string routeFilesDirectory)
         {
