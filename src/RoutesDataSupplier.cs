@@ -38,11 +38,16 @@ namespace RadioDataServer
             var getRoutes = Directory.GetFiles(routeFilesDirectory)
                 .Select(filePath =>
                 {
-                    // A file that cannot be read or parsed is logged and skipped, so there are
-                    // only as many radios as parsed files.
+                    // A file that cannot be read or parsed, or that holds no point, is logged and
+                    // skipped, so there are only as many radios as routes with points.
                     try
                     {
                         var points = ParsePoints(File.ReadAllText(filePath));
+                        if (points.Count == 0)
+                        {
+                            throw new InvalidDataException("The route has no points.");
+                        }
+
                         return new PositionSupplier(points);
                     }
                     catch (Exception ex)

@@ -68,7 +68,7 @@ namespace RadioDataServer
                             }
 
                             var failingMessageNumber = requestNumberWithFailingResponse;
-                            var currentRequestNumber = _requestNumber;
+                            var currentRequestNumber = requestNumber;
                             var context = c as HttpListenerContext;
                             try
                             {
@@ -102,12 +102,13 @@ namespace RadioDataServer
                             }
                             catch
                             {
+                                context.Response.StatusCode = 500;
                                 return;
                             }
                             finally
                             {
                                 // Closing the stream sends the response, including after an early
-                                // return or a swallowed error.
+                                // return or an error, which is answered with HTTP 500.
                                 context?.Response.OutputStream.Close();
                             }
                         }, _listener.GetContext());

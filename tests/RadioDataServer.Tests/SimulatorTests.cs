@@ -107,7 +107,7 @@ namespace RadioDataServer.Tests
             Thread.Sleep(200);
             Assert.Equal("[]", idle.GetJsonData());
 
-            var simulator = new SimulatorDataSupplier(RoutesIn(Route, OtherRoute, BaseStation, Route, OtherRoute), 1);
+            var simulator = new SimulatorDataSupplier(RoutesIn(Route, OtherRoute, BaseStation, Route, OtherRoute, "[]"), 1);
             var radios = JsonSerializer.Deserialize<List<Radio>>(WaitForFirstUpdate(simulator));
 
             Assert.Equal(5, radios.Count);
