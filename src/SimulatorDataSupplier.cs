@@ -24,7 +24,7 @@ namespace RadioDataServer
         private readonly List<Radio> _radios = new List<Radio>();
         private readonly Random _random = new Random();
         private string _jsonString;
-        private int _initTimes;
+        private int _updateNumber;
         /// <summary>
         /// A completed seed task, so the first tick has something to chain onto.
         /// </summary>
@@ -65,7 +65,7 @@ namespace RadioDataServer
                 _radios.Add(radio);
             }
 
-            _initTimes++;
+            _updateNumber++;
         }
 
         private void ScheduleDataUpdate(TimeSpan timeSpan)
@@ -103,7 +103,7 @@ namespace RadioDataServer
             }
 
             _jsonString = JsonSerializer.Serialize(_radios);
-            _initTimes++;
+            _updateNumber++;
         }
 
         private int NextSignalStrength()
@@ -128,11 +128,11 @@ namespace RadioDataServer
             return --batteryLevel;
         }
 
-        private RadioWorkingMode NextWorkingMode(int i)
+        private RadioWorkingMode NextWorkingMode(int radioId)
         {
-            // _initTimes is 1 on the first update and grows by one each update. Id 5 at count 1
+            // _updateNumber is 1 on the first update and grows by one each update. Id 5 at count 1
             // gives 5, which is odd and divisible by 5, so Data. Even ids are always Idle.
-            int modeIndex = i * _initTimes;
+            int modeIndex = radioId * _updateNumber;
 
             if (modeIndex % 2 != 0)
             {

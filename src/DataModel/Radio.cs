@@ -45,14 +45,14 @@ namespace RadioDataServer.DataModel
         /// Fixed radios are base stations. Among mobile ones every id divisible by 3 is a car, so
         /// ids 1, 2, 3 give Portable, Portable, Car.
         /// </summary>
-        private static RadioType CalculateRadioType(int i, bool isMobile)
+        private static RadioType CalculateRadioType(int id, bool isMobile)
         {
             if (!isMobile)
             {
                 return RadioType.BaseStation;
             }
 
-            if (i % 3 != 0)
+            if (id % 3 != 0)
             {
                 return RadioType.Portable;
             }
