@@ -35,7 +35,7 @@ namespace RadioDataServer
             }
 
             // Each file becomes one radio, and radio ids follow the order GetFiles returns.
-            var getRoutes = Directory.GetFiles(routeFilesDirectory)
+            return Directory.GetFiles(routeFilesDirectory)
                 .Select(filePath =>
                 {
                     // A file that cannot be read or parsed, or that holds no point, is logged and
@@ -59,8 +59,6 @@ namespace RadioDataServer
                 })
                 .Where(o => o != null)
                 .ToList<IPositionSupplier>();
-
-                return  getRoutes;
         }
 
         /// <summary>

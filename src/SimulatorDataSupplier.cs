@@ -71,7 +71,7 @@ namespace RadioDataServer
         private void ScheduleDataUpdate(TimeSpan timeSpan)
         {
             _timer = new Timer(
-                callback: new TimerCallback(_ =>
+                callback: _ =>
                 {
                     // Chaining runs updates one at a time in tick order, even when one outlasts
                     // the period. A continuation runs whether or not the previous update threw.
@@ -79,7 +79,7 @@ namespace RadioDataServer
                     {
                         UpdateData();
                     });
-                }),
+                },
                 state: null,
                 dueTime: TimeSpan.Zero,
                 period: timeSpan);
@@ -115,7 +115,7 @@ namespace RadioDataServer
         private int NextBatteryLevel(int batteryLevel)
         {
             // One call in three drains a point, and an empty battery jumps back to 100.
-            if (_random.Next(3) % 3 != 0)
+            if (_random.Next(3) != 0)
             {
                 return batteryLevel;
             }

@@ -68,7 +68,6 @@ namespace RadioDataServer
                             }
 
                             var failingMessageNumber = requestNumberWithFailingResponse;
-                            var currentRequestNumber = requestNumber;
                             var context = c as HttpListenerContext;
                             try
                             {
@@ -77,9 +76,9 @@ namespace RadioDataServer
                                     return;
                                 }
 
-                                Console.WriteLine(string.Format("Received request {0}: {1}", currentRequestNumber, context.Request.RemoteEndPoint));
+                                Console.WriteLine(string.Format("Received request {0}: {1}", requestNumber, context.Request.RemoteEndPoint));
 
-                                if (currentRequestNumber == failingMessageNumber)
+                                if (requestNumber == failingMessageNumber)
                                 {
                                     Console.WriteLine("Response with error");
                                     context.Response.StatusCode = 500;
@@ -93,8 +92,7 @@ namespace RadioDataServer
                                 }
                                 else
                                 { 
-                                    var rstr = _responderMethod(context.Request);
-                                    var buf = Encoding.UTF8.GetBytes(rstr);
+                                    var buf = Encoding.UTF8.GetBytes(_responderMethod(context.Request));
                                     context.Response.ContentLength64 = buf.Length;
                                     context.Response.ContentType = "Application/json";
                                     context.Response.OutputStream.Write(buf, 0, buf.Length);

@@ -66,7 +66,7 @@ namespace RadioDataServer.DataModel
 
             // Next(9999) yields 0 to 9998, padded to four digits, and the id is padded to five, so
             // id 3 gives e.g. "0421-0007-9310-00003".
-            var getRandomFourDigitsNumber = new Func<string>(() => string.Format("{0,0:D4}", Random.Next(maxRandomNumber)));
+            Func<string> getRandomFourDigitsNumber = () => string.Format("{0:D4}", Random.Next(maxRandomNumber));
             var sb = new StringBuilder();
             sb.Append(getRandomFourDigitsNumber() + "-");
             sb.Append(getRandomFourDigitsNumber() + "-");
