@@ -81,7 +81,7 @@ namespace RadioDataServer
                                 if (requestNumber == failingMessageNumber)
                                 {
                                     Console.WriteLine("Response with error");
-                                    context.Response.StatusCode = 500;
+                                    context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
                                     
                                     var buf = Encoding.UTF8.GetBytes("It is intentionally thrown error. Client-side application should handle such errors. Simulator force such errors to simulate potential application server issues.");
                                     // ContentLength64 has to be set before the first write to the
@@ -100,7 +100,7 @@ namespace RadioDataServer
                             }
                             catch
                             {
-                                context.Response.StatusCode = 500;
+                                context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
                                 return;
                             }
                             finally

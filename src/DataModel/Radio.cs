@@ -17,7 +17,7 @@ namespace RadioDataServer.DataModel
         public RadioType Type { get; set; }
         public string SerialNumber { get; set; }
         public int Strength { get; set; }
-        public int BatteryLevel { get; set; } = 100;
+        public int BatteryLevel { get; set; } = SimulatorDataSupplier.MaxBatteryLevel;
         [JsonConverter(typeof(JsonStringEnumConverter))]
         public RadioWorkingMode WorkingMode { get; set; }
         public Point Position { get; set; }
@@ -34,8 +34,8 @@ namespace RadioDataServer.DataModel
                 SerialNumber = GenerateSerialNumber(id),
                 Type = CalculateRadioType(id, isMobile),
                 Name = $"KR {id}",
-                Strength = isMobile ? 3 : 10,
-                BatteryLevel = isMobile ? Random.Next(0, 100) : 100,
+                Strength = isMobile ? 3 : SimulatorDataSupplier.MaxSignalStrength,
+                BatteryLevel = isMobile ? Random.Next(0, SimulatorDataSupplier.MaxBatteryLevel) : SimulatorDataSupplier.MaxBatteryLevel,
                 WorkingMode = RadioWorkingMode.Idle,
             };
 
