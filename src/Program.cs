@@ -7,7 +7,7 @@ namespace RadioDataServer
         /// <summary>
         /// HttpListener requires every prefix to end with a slash.
         /// </summary>
-        private static string ServiceHttpUrl = "http://localhost:8080/radios/";
+        private const string ServiceHttpUrl = "http://localhost:8080/radios/";
 
         private const int DataUpdateIntervalInSeconds = 5;
 

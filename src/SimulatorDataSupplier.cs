@@ -28,7 +28,7 @@ namespace RadioDataServer
         /// <summary>
         /// A completed seed task, so the first tick has something to chain onto.
         /// </summary>
-        private Task _updateTask = Task.Run(() => { });
+        private Task _updateTask = Task.CompletedTask;
         private List<IPositionSupplier> _positionDataSuppliers;
         private readonly IRoutesDataSupplier _routeDataSupplier;
         /// <summary>
@@ -46,7 +46,7 @@ namespace RadioDataServer
 
             if (dataUpdateInterval > 0)
             {
-                ScheduleDataUpdate(new TimeSpan(0, 0, 0, dataUpdateInterval));
+                ScheduleDataUpdate(TimeSpan.FromSeconds(dataUpdateInterval));
             }
         }
 
